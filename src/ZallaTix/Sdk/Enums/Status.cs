@@ -1,0 +1,12 @@
+namespace ZallaTix.Sdk.Enums
+{
+    /// <summary>
+    /// Without a converter, the member order fixes the numeric values.
+    /// </summary>
+    public enum Status
+    {
+        SUCCESS,
+        FAIL,
+        PENDING
+    }
+}

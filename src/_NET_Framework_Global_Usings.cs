@@ -1,0 +1,3 @@
+#if NETFRAMEWORK
+global using System.Runtime.CompilerServices;
+#endif
