@@ -8,6 +8,7 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
         public NullableAttribute(byte b) => NullableFlags = new byte[] { b };
         public NullableAttribute(byte[] b) => NullableFlags = b;
     }
@@ -15,12 +16,14 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
         public NullableContextAttribute(byte b) => Flag = b;
     }
 
     [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
     internal sealed partial class RefSafetyRulesAttribute : Attribute
     {
+        public readonly int Version;
         public RefSafetyRulesAttribute(int version) => Version = version;
     }
 }

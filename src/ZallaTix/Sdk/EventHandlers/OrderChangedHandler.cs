@@ -41,11 +41,12 @@ namespace ZallaTix.Sdk.EventHandlers
             _operationService     = operationService;
             _externalDataService = externalDataService;
 
-            // Throttle passes on only the last change of a burst, after one quiet second. The
-            // Closed filter runs after it, so a closed state that is not the last change of its
-            // burst is dropped.
+            // Each order is throttled on its own: only the last change of that order's burst
+            // passes, after one quiet second. The Closed filter runs after it, so a closed state
+            // that is not the last change of its order's burst is dropped.
             notificationService.OrderChanged.WhereNotNull()
-                               .Throttle(1.Seconds())
+                               .GroupBy(q => q.Entity.Id)
+                               .SelectMany(order => order.Throttle(1.Seconds()))
                                .Where(q => q.Entity.Status.Equals(OrderStatus.Closed))
                                .Subscribe(OrderChangeHandle)
                                .DisposeWith(_disposables);

@@ -19,6 +19,7 @@ namespace ZallaTix.Sdk.DependencyInjection.Autofac
 			 builder.RegisterType<YPayV1Client>().AsSelf();
 			 builder.RegisterType<YPayClientService>().As<IYPayClient>().AsSelf();
 			 builder.RegisterType<PendingRefundStore>().AsSelf().SingleInstance();
+			 builder.RegisterType<YPayConfigurationProvider>().As<IYPayConfigurationProvider>();
 			 
 			 // Unlike the Ninject module, YPayService and YPayClientService are per-dependency
 			 // here, so each resolution gets a new instance.

@@ -1,3 +1,4 @@
+using System.Net.Http;
 using Clients.General.HttpClient;
 using Clients.General.HttpClient.Interfaces;
 using Clients.General.HttpClient.Models.Configurations;
@@ -47,8 +48,9 @@ namespace ZallaTix.Sdk.DependencyInjection.Ninject
                 return options => factory.Create(options);
             });
             
-            // Transient, so each resolution gets a new handler.
-            Bind<LoggerMessageHandler>().ToSelf().InTransientScope();
+            // Transient, so each resolution gets a new handler. It is also the HttpMessageHandler
+            // that GenericHttpClient sends through, so every request is logged.
+            Bind<LoggerMessageHandler, HttpMessageHandler>().To<LoggerMessageHandler>().InTransientScope();
         }
     }
 }

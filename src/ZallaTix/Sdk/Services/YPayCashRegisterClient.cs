@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Serilog;
-using Plugin.Sdk.General.Helpers;
 using Plugin.Sdk.Extensions;
 using ZallaTix.Sdk.Extensions;
 using ZallaTix.Sdk.Interfaces;
@@ -27,7 +26,7 @@ namespace ZallaTix.Sdk.Services;
 /// Client for the payment service's cash-register API. Each public call re-reads the settings
 /// first, so a changed server address takes effect on the next call.
 /// </summary>
-public class YPayClient : IYPayClient
+public class YPayCashRegisterClient
 {
     private readonly ILogger _logger;
     private const string PaymentPath = "/api/merchant/cash-register/v1/orders/cpqr";
@@ -46,7 +45,7 @@ public class YPayClient : IYPayClient
     /// </summary>
     private YPayConfiguration Configuration => _configurationFactory.Invoke();
 
-    public YPayClient(ILogger logger,
+    public YPayCashRegisterClient(ILogger logger,
         IGenericHttpClient.Factory factory,
         Func<YPayConfiguration> configurationFactory)
     {
@@ -102,7 +101,7 @@ public class YPayClient : IYPayClient
         // instead of being logged.
         var configuration = GetCurrentConfiguration();
 
-        Response<Response<PaymentResponse>>? response = null;
+        HttpResponse<Response<PaymentResponse>>? response = null;
 
         try
         {
@@ -154,7 +153,7 @@ public class YPayClient : IYPayClient
         CancellationToken cancellationToken = default)
     {
         var configuration = GetCurrentConfiguration();
-        Response<Response<StatusResponse>>? response = null;
+        HttpResponse<Response<StatusResponse>>? response = null;
 
         try
         {
@@ -185,7 +184,7 @@ public class YPayClient : IYPayClient
         }
         catch (Exception e)
         {
-            _logger.Error(e, "Pay Error");
+            _logger.Error(e, "CheckStatus Error");
             return response?.BodyRaw.ConvertTo<Response<StatusResponse>>();
         }
     }
@@ -195,7 +194,7 @@ public class YPayClient : IYPayClient
         CancellationToken cancellationToken = default)
     {
         var configuration = GetCurrentConfiguration();
-        Response<Response<RefundResponse>>? response = null;
+        HttpResponse<Response<RefundResponse>>? response = null;
 
         try
         {
@@ -231,7 +230,7 @@ public class YPayClient : IYPayClient
         }
         catch (Exception e)
         {
-            _logger.Error(e, "Pay Error");
+            _logger.Error(e, "Refund Error");
             return response?.BodyRaw.ConvertTo<Response<RefundResponse>>();
         }
     }
@@ -240,7 +239,7 @@ public class YPayClient : IYPayClient
         CancellationToken cancellationToken = default)
     {
         var configuration = GetCurrentConfiguration();
-        Response<Response<RollbackResponse>>? response = null;
+        HttpResponse<Response<RollbackResponse>>? response = null;
 
         try
         {
@@ -270,7 +269,7 @@ public class YPayClient : IYPayClient
         }
         catch (Exception e)
         {
-            _logger.Error(e, "Pay Error");
+            _logger.Error(e, "Rollback Error");
             return response?.BodyRaw.ConvertTo<Response<RollbackResponse>>();
         }
     }
@@ -319,7 +318,7 @@ public class YPayClient : IYPayClient
         }
         catch (Exception e)
         {
-            _logger.Error(e, "Check status Error");
+            _logger.Error(e, "SendClientInfo Error");
         }
     }
 
@@ -328,7 +327,7 @@ public class YPayClient : IYPayClient
         CancellationToken cancellationToken = default)
     {
         var configuration = GetCurrentConfiguration();
-        Response<Response<StartSessionResponse>>? response = null;
+        HttpResponse<Response<StartSessionResponse>>? response = null;
         // Unlike the other calls, both keys are checked first, and null is returned without
         // sending anything when either is empty.
         if (string.IsNullOrEmpty(configuration.AuthorizationToken))
