@@ -51,13 +51,13 @@ namespace ZallaTix.Sdk.Services
                 _pendingRefundStore.Remove(refund);
             }
 
-            return response;
+            return response!;
         }
 
         public Response<RollbackResponse> Rollback(string zallaTixTransactionId, CancellationToken cancellationToken = default) =>
             _client.Rollback(zallaTixTransactionId, cancellationToken);
 
-        public Task SendClientInfo(string clientPhone, string clientEmail, string code = null, CancellationToken cancellationToken = default) =>
+        public Task SendClientInfo(string clientPhone, string clientEmail, string code = null!, CancellationToken cancellationToken = default) =>
             _client.SendClientInfo(clientPhone, clientEmail, code, cancellationToken);
 
         public Response<StartSessionResponse> StartSession(string id, string cpqrPayload, CancellationToken cancellationToken = default) =>
