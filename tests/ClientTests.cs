@@ -61,7 +61,7 @@ public class ClientTests
         host.Configuration.Server = Host.FreeUrl();
         var client = host.Get<IYPayClient>();
 
-        await client.SendClientInfo("9123456789", "guest@example.com");
+        await Assert.ThrowsAnyAsync<Exception>(() => client.SendClientInfo("9123456789", "guest@example.com"));
         Assert.Null(client.CheckStatus("any"));
 
         host.Configuration.Server = host.Url;

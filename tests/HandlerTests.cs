@@ -50,12 +50,18 @@ public class HandlerTests
     }
 
     [Fact]
-    public void StoredClientInformationIsSentWithItsCode()
+    public void StoredClientInformationIsSentWithItsCodeOnceTheServiceAccepts()
     {
         using var host = new Host();
         var order      = new Order { Status = OrderStatus.Closed };
         host.Data.SetOrderExternalData("sdk.ClientInformation", JsonConvert.SerializeObject(new ClientInformation { Phone = "+79123456789", Code = "C1" }), order);
+        host.Configuration.AuthorizationToken = "wrong";
 
+        host.Notifications.RaiseOrderChanged(order);
+        Host.WaitFor(() => { lock (host.Logs) return host.Logs.Any(l => l.Contains("Send client information")); });
+        Assert.Null(host.Data.TryGetOrderExternalData(SentKey, order));
+
+        host.Configuration.AuthorizationToken = "key";
         host.Notifications.RaiseOrderChanged(order);
         Host.WaitFor(() => host.Data.TryGetOrderExternalData(SentKey, order) != null);
 

@@ -275,8 +275,8 @@ public class YPayCashRegisterClient
     }
 
     /// <summary>
-    /// Does not throw: failures are logged and swallowed, and an empty API key skips the request
-    /// entirely.
+    /// Failures are logged and rethrown, so the caller sees a failed send; an empty API key skips
+    /// the request entirely.
     /// </summary>
     public async Task SendClientInfo(string clientPhone, string clientEmail = null, string code = null, CancellationToken cancellationToken = default)
     {
@@ -319,6 +319,7 @@ public class YPayCashRegisterClient
         catch (Exception e)
         {
             _logger.Error(e, "SendClientInfo Error");
+            throw;
         }
     }
 
