@@ -41,12 +41,12 @@ namespace ZallaTix.Sdk.EventHandlers
             _operationService     = operationService;
             _externalDataService = externalDataService;
 
-            // Each order is throttled on its own: only the last change of that order's burst
-            // passes, after one quiet second. The Closed filter runs after it, so a closed state
-            // that is not the last change of its order's burst is dropped.
+            // Each order is throttled on its own: its group ends after one quiet second and passes
+            // only the last change of that burst. The Closed filter runs after it, so a closed
+            // state that is not the last change of its order's burst is dropped.
             notificationService.OrderChanged.WhereNotNull()
-                               .GroupBy(q => q.Entity.Id)
-                               .SelectMany(order => order.Throttle(1.Seconds()))
+                               .GroupByUntil(q => q.Entity.Id, order => order.Throttle(1.Seconds()))
+                               .SelectMany(order => order.TakeLast(1))
                                .Where(q => q.Entity.Status.Equals(OrderStatus.Closed))
                                .Subscribe(OrderChangeHandle)
                                .DisposeWith(_disposables);
